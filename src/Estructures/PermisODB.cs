@@ -1,0 +1,14 @@
+namespace ODB_UI.Estructures
+{
+    public enum PermisODB
+    {
+        /// <summary>
+        /// Permission names mirror the pages they unlock.
+        /// </summary>
+        Inici,
+        Log,
+        EstatServei,
+        Configuracio,
+        ConfiguracioAvançada
+    }
+}
