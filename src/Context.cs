@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using DrabetecTools.Windows;
 using System.Windows;
-using ODB_UI.Utilitats;
 using DrabetecTools_UI.Controls.LogViewerContext.Definicions;
 
 namespace ODB_UI

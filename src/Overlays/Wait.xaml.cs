@@ -2,16 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using TavilTools;
+using DrabetecTools;
 using ODB_UI.Finestres;
-using ODB_UI.Pestanyes;
-using TavilTools_UI.Overlays;
-using ODB.Classes;
+using DrabetecTools_UI.Overlays;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using static TavilTools.Ut;
-using SCPLibrary;
-using ODB_UI.Selectors;
 
 namespace ODB_UI.Overlays
 {

@@ -6,11 +6,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using ODB;
-using ODB_UI.Controls;
-using ODB_UI.Controls.TextBoxISec;
 using ODB_UI.Eines;
 using ODB_UI.Estructures;
-using ODB_UI.Estructures.Events;
 using ODB_UI.Finestres;
 using ODB_UI.Overlays;
 using DrabetecTools;
@@ -18,7 +15,6 @@ using DrabetecTools_UI;
 using DrabetecTools_UI.Controls;
 using DrabetecTools_UI.Pages;
 using DrabetecTools_UI.Tools;
-using Utilitats = ODB.Utilitats;
 
 namespace ODB_UI.Pages
 {

@@ -4,8 +4,8 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data.SqlClient;
 using System.Linq;
-using TavilTools;
-using TavilTools_UI.Tools;
+using DrabetecTools;
+using DrabetecTools_UI.Tools;
 using ODB;
 using ODB_UI.Estructures;
 using ODB_UI.Eines;
@@ -25,7 +25,7 @@ namespace ODB_UI.Pages
     /// <summary>
     /// Lógica de interacción para Configuracio.xaml
     /// </summary>
-    public partial class Configuracio : TavilTools_UI.Pages.ContentPage, INotifyPropertyChanged
+    public partial class Configuracio : DrabetecTools_UI.Pages.ContentPage, INotifyPropertyChanged
     {
         /// <summary>
         /// Names offered for the PC heartbeat. Filled with the PLC list from the same browse in
@@ -135,8 +135,8 @@ namespace ODB_UI.Pages
             }
             catch (Exception ex)
             {
-                MessageOverlay.Show(TavilTools.L10n.T("Error al carregar la configuració del ODB:") + "\n" + ex,
-                    TavilTools.L10n.T("Error"), MessageBoxButton.OK, MessageBoxImage.Hand, TextAlignment.Left, true, r =>
+                MessageOverlay.Show(DrabetecTools.L10n.T("Error al carregar la configuració del ODB:") + "\n" + ex,
+                    DrabetecTools.L10n.T("Error"), MessageBoxButton.OK, MessageBoxImage.Hand, TextAlignment.Left, true, r =>
                     {
                         Navigator.Instance.GoBack();
                     });
@@ -154,7 +154,7 @@ namespace ODB_UI.Pages
         /// </summary>
         private void BtnResaurar_Click(object sender, RoutedEventArgs e)
         {
-            MessageOverlay.Show(TavilTools.L10n.T("Desitja restaurar la configuració?"), TavilTools.L10n.T("Atenció"),
+            MessageOverlay.Show(DrabetecTools.L10n.T("Desitja restaurar la configuració?"), DrabetecTools.L10n.T("Atenció"),
                 MessageBoxButton.YesNo, MessageBoxImage.Question, r =>
                 {
                     if (r == MessageBoxResult.Yes)
@@ -174,14 +174,14 @@ namespace ODB_UI.Pages
                         }
                         catch (Exception ex)
                         {
-                            MessageOverlay.Show(TavilTools.L10n.T("Error al carregar la configuració: {0}", ex.Message),
-                                TavilTools.L10n.T("Error"), MessageBoxButton.OK, MessageBoxImage.Exclamation, a =>
+                            MessageOverlay.Show(DrabetecTools.L10n.T("Error al carregar la configuració: {0}", ex.Message),
+                                DrabetecTools.L10n.T("Error"), MessageBoxButton.OK, MessageBoxImage.Exclamation, a =>
                                 {
                                 });
                             return;
                         }
-                        MessageOverlay.Show(TavilTools.L10n.T("S'ha restaurat la configuració correctament."),
-                            TavilTools.L10n.T("Informació"),
+                        MessageOverlay.Show(DrabetecTools.L10n.T("S'ha restaurat la configuració correctament."),
+                            DrabetecTools.L10n.T("Informació"),
                             MessageBoxButton.OK, MessageBoxImage.Asterisk, a => { });
                     }
                 });
@@ -195,7 +195,7 @@ namespace ODB_UI.Pages
         /// </summary>
         private void BtnDesar_Click(object sender, RoutedEventArgs e)
         {
-            MessageOverlay.Show(TavilTools.L10n.T("Desitja desar la configuració?"), TavilTools.L10n.T("Atenció"),
+            MessageOverlay.Show(DrabetecTools.L10n.T("Desitja desar la configuració?"), DrabetecTools.L10n.T("Atenció"),
                 MessageBoxButton.YesNo, MessageBoxImage.Question, r =>
                 {
                     if (r == MessageBoxResult.Yes)
@@ -249,23 +249,23 @@ namespace ODB_UI.Pages
                         }
                         catch (Exception ex)
                         {
-                            MessageOverlay.Show(TavilTools.L10n.T("Error al desar la configuració: {0}", ex.Message),
-                                TavilTools.L10n.T("Error"), MessageBoxButton.OK, MessageBoxImage.Exclamation, a => { });
+                            MessageOverlay.Show(DrabetecTools.L10n.T("Error al desar la configuració: {0}", ex.Message),
+                                DrabetecTools.L10n.T("Error"), MessageBoxButton.OK, MessageBoxImage.Exclamation, a => { });
                             return;
                         }
 
                         // A running service keeps its old configuration until it is restarted, so
                         // the message tells the user to restart it.
-                        if (Context.ServeiODB.Estat == TavilTools.Servei.EstatServei.EnExecucio)
+                        if (Context.ServeiODB.Estat == DrabetecTools.Servei.EstatServei.EnExecucio)
                         {
                             MessageOverlay.Show(
-                                TavilTools.L10n.T("La configuració s'ha desat correctament. S'ha de reiniciar el servei per aplicar els canvis."),
-                                TavilTools.L10n.T("Configuració desada"),
+                                DrabetecTools.L10n.T("La configuració s'ha desat correctament. S'ha de reiniciar el servei per aplicar els canvis."),
+                                DrabetecTools.L10n.T("Configuració desada"),
                                 MessageBoxButton.OK, MessageBoxImage.Asterisk, TextAlignment.Left, true, a => { });
                         }
                         else
                         {
-                            MessageOverlay.Show(TavilTools.L10n.T("La configuració s'ha desat correctament."), TavilTools.L10n.T("Configuració desada"),
+                            MessageOverlay.Show(DrabetecTools.L10n.T("La configuració s'ha desat correctament."), DrabetecTools.L10n.T("Configuració desada"),
                                 MessageBoxButton.OK, MessageBoxImage.Asterisk, TextAlignment.Left, true, a => { });
                         }
                     }
@@ -293,7 +293,7 @@ namespace ODB_UI.Pages
         private void LviVarOPC_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             var lvi = sender as System.Windows.Controls.ListViewItem;
-            (ItemsControl.ItemsControlFromItemContainer(lvi) as TavilTools_UI.Controls.SortableListView).SelectedItem = lvi.Content;
+            (ItemsControl.ItemsControlFromItemContainer(lvi) as DrabetecTools_UI.Controls.SortableListView).SelectedItem = lvi.Content;
         }
 
         /// <summary>
@@ -634,7 +634,7 @@ namespace ODB_UI.Pages
                         }
                         catch (Exception ex)
                         {
-                            bgworker.ReportProgress(51, TavilTools.L10n.T("Error al obtenir les variables de la connexió OPC UA {0}. {1}", connexioOPC.ConnectorID, ex.Message));
+                            bgworker.ReportProgress(51, DrabetecTools.L10n.T("Error al obtenir les variables de la connexió OPC UA {0}. {1}", connexioOPC.ConnectorID, ex.Message));
                             connexioOPC.Connectada = false;
                         }
                     }
@@ -701,7 +701,7 @@ namespace ODB_UI.Pages
         private void ListViewSelectUnselect_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             var lvi = sender as System.Windows.Controls.ListViewItem;
-            var SLV = (ItemsControl.ItemsControlFromItemContainer(lvi) as TavilTools_UI.Controls.SortableListView);
+            var SLV = (ItemsControl.ItemsControlFromItemContainer(lvi) as DrabetecTools_UI.Controls.SortableListView);
 
             if (SLV.SelectedItem != null && SLV.SelectedItem.Equals(lvi.Content))
             {
@@ -848,7 +848,7 @@ namespace ODB_UI.Pages
                         }
                         catch (Exception ex)
                         {
-                            bgworker.ReportProgress(51, TavilTools.L10n.T("Error al obtenir les variables de la connexió OPC UA {0}. {1}", connexioOPC.ConnectorID, ex.Message));
+                            bgworker.ReportProgress(51, DrabetecTools.L10n.T("Error al obtenir les variables de la connexió OPC UA {0}. {1}", connexioOPC.ConnectorID, ex.Message));
                             connexioOPC.Connectada = false;
                         }
                     }
@@ -898,7 +898,7 @@ namespace ODB_UI.Pages
                     }
                     catch (Exception ex)
                     {
-                        bgworker.ReportProgress(51, TavilTools.L10n.T("Error al obtenir les variables de la base de dades. {0}", ex.Message));
+                        bgworker.ReportProgress(51, DrabetecTools.L10n.T("Error al obtenir les variables de la base de dades. {0}", ex.Message));
                     }
 
                     // Finalitzem
@@ -1261,7 +1261,7 @@ namespace ODB_UI.Pages
                     }
                     catch (Exception ex)
                     {
-                        bgworker.ReportProgress(51, TavilTools.L10n.T("Error al obtenir les taules de la base de dades. {0}", ex.Message));
+                        bgworker.ReportProgress(51, DrabetecTools.L10n.T("Error al obtenir les taules de la base de dades. {0}", ex.Message));
                     }
 
                     // Obtenim la llista de columnes
@@ -1291,7 +1291,7 @@ namespace ODB_UI.Pages
                     }
                     catch (Exception ex)
                     {
-                        bgworker.ReportProgress(51, TavilTools.L10n.T("Error al obtenir les columnes de les taules de la base de dades. {0}", ex.Message));
+                        bgworker.ReportProgress(51, DrabetecTools.L10n.T("Error al obtenir les columnes de les taules de la base de dades. {0}", ex.Message));
                     }
 
                     // Finalitzem
@@ -1581,12 +1581,12 @@ namespace ODB_UI.Pages
         {
             // Any text that is not an int, empty text included, is replaced with "1". Setting Text
             // raises this handler again, and that second call passes.
-            TavilTools_UI.Controls.TouchBox txtBox = sender as TavilTools_UI.Controls.TouchBox;
+            DrabetecTools_UI.Controls.TouchBox txtBox = sender as DrabetecTools_UI.Controls.TouchBox;
             int num = -1;
 
             if (!int.TryParse(txtBox.Text, out num))
             {
-                MessageOverlay.Show(TavilTools.L10n.T("Introdueix un valor numèric"), (a => { }));
+                MessageOverlay.Show(DrabetecTools.L10n.T("Introdueix un valor numèric"), (a => { }));
                 txtBox.Text = "1";
             }
         }
@@ -1600,14 +1600,14 @@ namespace ODB_UI.Pages
                     VariablesCreadorTaulesBDD.PreIdx, new List<string>(), new List<string>(), false);
                 // The lists reload after creation so the new tables appear.
                 CarregarTaulesBDD();
-                MessageOverlay.Show(TavilTools.L10n.T("S'han creat les taules de tipus: {0}", VariablesCreadorTaulesBDD.TipusMaquina), (a =>
+                MessageOverlay.Show(DrabetecTools.L10n.T("S'han creat les taules de tipus: {0}", VariablesCreadorTaulesBDD.TipusMaquina), (a =>
                 {
                     return;
                 }));
             }
             catch (Exception ex)
             {
-                MessageOverlay.Show(TavilTools.L10n.T("Error creant les taules a la BDD: {0}", ex.Message), (a =>
+                MessageOverlay.Show(DrabetecTools.L10n.T("Error creant les taules a la BDD: {0}", ex.Message), (a =>
                 {
                     return;
                 }));
@@ -1631,7 +1631,7 @@ namespace ODB_UI.Pages
                 }
                 catch(Exception ex)
                 {
-                    Console.WriteLine(TavilTools.L10n.T("{0}", ex.Message));
+                    Console.WriteLine(DrabetecTools.L10n.T("{0}", ex.Message));
                 }
                 
             }
@@ -1669,14 +1669,14 @@ namespace ODB_UI.Pages
                 // Uses the server connection string because the database named here may not exist
                 // yet.
                 ControladorObjectesPersistents.CrearDBMaquines(Context.ConfigODB.ConfiguracioBDD.ServConnectionString, Context.ConfigODB.ConfiguracioBDD.Nom);
-                MessageOverlay.Show(TavilTools.L10n.T("La base de dades s'ha creat i configurat correctament"), (r =>
+                MessageOverlay.Show(DrabetecTools.L10n.T("La base de dades s'ha creat i configurat correctament"), (r =>
                 {
                     return;
                 }));
             }
             catch (Exception ex)
             {
-                MessageOverlay.Show(TavilTools.L10n.T("{0}", ex.Message), (r =>
+                MessageOverlay.Show(DrabetecTools.L10n.T("{0}", ex.Message), (r =>
                 {
                     return;
                 }));

@@ -2,11 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 using ODB;
-using ODB_UI.Controls.TextBoxISec;
 using ODB_UI.Eines;
 using ODB_UI.Estructures;
 using System.Windows.Controls;
-using ODB_UI.Controls;
 using ODB_UI.Finestres;
 using ODB_UI.Overlays;
 using DrabetecTools;
@@ -14,6 +12,7 @@ using DrabetecTools_UI;
 using DrabetecTools_UI.Controls;
 using DrabetecTools_UI.Pages;
 using DrabetecTools_UI.Tools;
+using Tools = DrabetecTools_UI.Tools;
 using DrabetecTools.Servei;
 
 namespace ODB_UI.Pages

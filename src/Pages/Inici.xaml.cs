@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using ODB_UI.Controls;
 using ODB_UI.Eines;
 using ODB_UI.Estructures;
 using ODB_UI.Overlays;
@@ -13,6 +12,7 @@ using DrabetecTools_UI;
 using DrabetecTools_UI.Controls;
 using DrabetecTools_UI.Pages;
 using DrabetecTools_UI.Tools;
+using Tools = DrabetecTools_UI.Tools;
 
 namespace ODB_UI.Pages
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using ODB_UI.Controls;
 using ODB_UI.Eines;
 using ODB_UI.Estructures;
 using ODB_UI.Finestres;
