@@ -1,5 +1,5 @@
 // Substitut de la llibreria SCPLibrary del fabricant: en lloc d'OPC UA obre una connexió TCP a Ip:Port
-// i llegeix com a nodes les línies que envia l'altre extrem, p. ex. printf 'ns=6;s=::Prog:Var1\n' | nc -l 127.0.0.1 4840
+// i llegeix com a nodes les línies que envia l'altre extrem, p. ex. el substitut de PLC de stubs/PLC.
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
