@@ -43,7 +43,7 @@ namespace ODB_UI.Tests
             CarpetaTreball.Preparar();
 
             string[] lots = ScriptEditor.ReadAndReplace("../Dades/ScriptsBDD/ScriptsCFG/CFG/DB_CFG.sql", "NOM_DB", "Planta2")
-                .Where(l => l.Trim() != "").ToArray();
+                .Select(l => l.Trim()).Where(l => l != "").ToArray();
             Assert.Equal(new[] { "CREATE DATABASE [Planta2]", "USE [Planta2]" }, lots.Take(2));
             Assert.Equal(new[] { "CFG_Linies", "CFG_Maquines", "CFG_SubMaquines" },
                 lots.Skip(2).Select(l => l.Substring(0, l.IndexOf('(')).Replace("CREATE TABLE dbo.", "")));
@@ -54,12 +54,14 @@ namespace ODB_UI.Tests
         }
 
         [Fact]
-        public void ScriptEditorSeparaLotsPerGOICapcaleresIDescartaLinesAbansDUnaLiniaBuida()
+        public void ScriptEditorSeparaLotsPerGOCapcaleresILiniesBuides()
         {
             CarpetaTreball.Preparar();
-            File.WriteAllLines("prova.sql", new[] { "/*** capçalera ***/", "SELECT 1 ", "FROM T", "GO", "descartat", "", "SELECT 2", "/*** fi ***/", "SELECT 3" });
+            File.WriteAllLines("prova.sql", new[] { "/*** capçalera ***/", "SELECT 1", "FROM T", "GO", "SELECT 4", "", "SELECT 2", "/*** fi ***/", "SELECT 3" });
 
-            Assert.Equal(new[] { "", "SELECT 1 FROM T", "SELECT 2", "SELECT 3" }, ScriptEditor.Read("prova.sql"));
+            string n = Environment.NewLine;
+            Assert.Equal(new[] { "", "SELECT 1" + n + "FROM T" + n, "SELECT 4" + n, "SELECT 2" + n, "SELECT 3" + n }, ScriptEditor.Read("prova.sql"));
+            Assert.Equal(ScriptEditor.Read("prova.sql"), ODB_UI.Eines.ScriptsPreprocUtility.Parse_to_single_query(File.ReadAllLines("prova.sql")));
             Assert.Throws<Exception>(() => ScriptEditor.Read("no_existeix.sql"));
         }
     }

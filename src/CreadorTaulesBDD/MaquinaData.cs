@@ -19,18 +19,18 @@ namespace ODB_UI.CreadorTaulesBDD
 
         public override void Crear()
         {
+            // For Robot the data is inserted only when Info_Aranyes_Alarmes could not be queried
+            // before base.Crear made the shared tables.
+            bool existia = _tipus == "Robot" && exist();
             // Tables must exist before their data is inserted.
             base.Crear();
             try
             {
                 //Taules de dades per inserir a la taula (per exemple robot programes)
                 string[] tableData = ScriptEditor.ReadAndReplace(_path_data, _tipus, _nom);
-                // For Robot the data is inserted only when Info_Aranyes_Alarmes cannot be queried.
-                // base.Crear has just run first, so this check sees the state after the shared
-                // tables were handled.
                 if (_tipus == "Robot")
                 {
-                    if (!exist())
+                    if (!existia)
                     {
                         RunScriptList(tableData);
                     }

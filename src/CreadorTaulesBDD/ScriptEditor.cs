@@ -66,7 +66,7 @@ namespace ODB_UI.CreadorTaulesBDD
             {
                 if (str.Equals("GO") || str.Contains("/***") || str.Trim().Equals(""))
                 {
-                    if (!str.Trim().Equals(""))
+                    if (!str.Trim().Equals("") || stringBuilder.Length > 0)
                     {
                         stringList.Add(stringBuilder.ToString());
                     }
@@ -76,7 +76,7 @@ namespace ODB_UI.CreadorTaulesBDD
 
                 else
                 {
-                    stringBuilder.Append(str);
+                    stringBuilder.AppendLine(str);
                 }
             }
             // Last batch without a closing GO is kept unless blank.

@@ -18,7 +18,7 @@ namespace ODB_UI.Eines
         }
         /// <summary>
         /// Splits a script on GO, comment-header or blank lines; lines in one batch are
-        /// concatenated with no separator, so "SELECT 1" and "FROM t" become "SELECT 1FROM t".
+        /// joined with line breaks.
         /// </summary>
         public static string[] Parse_to_single_query(string [] query_script) {
             List<string> single_line_querys = new List<string>();
@@ -30,17 +30,17 @@ namespace ODB_UI.Eines
                 {
                     // A separator line that is not blank pushes the current batch even when it is
                     // empty, so two GO lines in a row add an empty query.
-                    if (!script.Trim().Equals(""))
+                    if (!script.Trim().Equals("") || sb.Length > 0)
                     {
                         single_line_querys.Add(sb.ToString());
                     }
                   
-                    // A blank line drops the lines gathered so far without adding them.
+                    // A blank line adds the lines gathered so far, if any.
                     sb = new StringBuilder();
                 }
                 else
                 {
-                    sb.Append(script);
+                    sb.AppendLine(script);
                 }
             }
             // if last line not have GO in the end, perform it.

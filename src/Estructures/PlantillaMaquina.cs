@@ -1,6 +1,7 @@
 using ODB;
 using System;
 using System.IO;
+using System.Security;
 using System.Xml.Serialization;
 
 namespace ODB_UI.Estructures
@@ -25,9 +26,9 @@ namespace ODB_UI.Estructures
 
         public void ObtenirConfiguracioODB(string idConnector, string nomMaquina, ConfiguracioODB configODB)
         {
-            // Values are inserted unescaped, so characters like '<' or '&' in them break the XML.
-            string xml = contingut.Replace(PLACEHOLDER_ID_CONNECTOR, idConnector)
-                .Replace(PLACEHOLDER_ID_MAQUINA, nomMaquina);
+            // Values are escaped, so characters like '<' or '&' in them stay text in the XML.
+            string xml = contingut.Replace(PLACEHOLDER_ID_CONNECTOR, SecurityElement.Escape(idConnector))
+                .Replace(PLACEHOLDER_ID_MAQUINA, SecurityElement.Escape(nomMaquina));
 
             XmlSerializer serializer = new XmlSerializer(typeof(ConfiguracioODB));
             using (TextReader r = new StringReader(xml))

@@ -160,6 +160,7 @@ public partial class MainWindow : Window, IOverlayHost
         {
             MessageBox.Show(L10n.T("Error al inicialitzar inicialitzar el context d'execució.") + "\n\n" + ex,
                 "Error Fatal", MessageBoxButton.OK, MessageBoxImage.Error);
+            Application.Current.Shutdown(-1);
         }
     }
 
@@ -321,7 +322,7 @@ public partial class MainWindow : Window, IOverlayHost
 
     private void OnNivellSeguretatCanviat(int anterior, int actual)
     {
-        Title = "ODB - " + (AppContent.Children.Count == 0 ? "" : ((ContentPage)AppContent.Children[0]).Title) + " - [" +
+        Title = "ODB UI - " + (AppContent.Children.Count == 0 ? "" : ((ContentPage)AppContent.Children[0]).Title) + " - [" +
                 Usuaris.Nivells[actual].Nom + "]";
     }
 

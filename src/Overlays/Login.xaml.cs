@@ -129,8 +129,9 @@ namespace ODB_UI.Overlays
         private void passwordBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Converts the key to its virtual-key code, whose digit keys match the ASCII codes for
-            // '0' to '9'.
+            // '0' to '9'; the numeric keypad's digits are mapped to the same characters.
             char c = (char)KeyInterop.VirtualKeyFromKey(e.Key);
+            if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9) c = (char)('0' + (e.Key - Key.NumPad0));
             if (Char.IsDigit(c)) Append(c);
             // Backspace clears the whole code, not just the last digit, because the mask cannot be
             // edited one character at a time.

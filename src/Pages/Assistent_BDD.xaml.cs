@@ -159,13 +159,10 @@ namespace ODB_UI.Pages
                     NodeIDVisible = nodeID.Replace(INICI_NODE_BR, "");
 
                 OnPropertyChanged("NodeID");
+                OnPropertyChanged("NodeIDVisible");
             }
         }
 
-        /// <summary>
-        /// Changes to this property raise no notification of their own; bindings pick it up only
-        /// through a refresh of NodeID.
-        /// </summary>
         public string NodeIDVisible { get; private set; }
 
         private string connectorID;

@@ -162,6 +162,8 @@ namespace ODB_UI.Pages
                         try
                         {
                             CarregarConfigODB();
+                            // CarregarConfigODB ja ha mostrat l'error i deixa el DataContext buit.
+                            if (gConfigODB.DataContext == null) return;
                             if (gBindings.IsVisible)
                             {
                                 CarregarBindings();

@@ -175,20 +175,20 @@ namespace ODB_UI.Pages
                     List<string[]> lines = File.ReadLines(openFileDialog.FileName).Select(p => p.Split(';')).ToList();
 
                     // Obtenir els idiomes de la capçalera del fitxer CSV.
-                    Idiomes = lines.First().Skip(1).Select(s => s.Split('[', ']')[1]).ToList();
+                    List<string> idiomes = lines.First().Skip(1).Select(s => s.Split('[', ']')[1]).ToList();
 
                     // Obtenir el nombre d'idiomes.
-                    int nombreIdiomes = Idiomes.Count;
+                    int nombreIdiomes = idiomes.Count;
 
                     // Crear la regex per buscar línies amb IDs.
-                    string stringRegexId = $"Source\\[.*?\\]..*?\\[{IdDades}\\].ID\\[.*?:(\\d+)\\]";
+                    string stringRegexId = $"Source\\[.*?\\]..*?\\[{Regex.Escape(IdDades)}\\].ID\\[.*?:(\\d+)\\]";
                     Regex regexId = new Regex(stringRegexId);
 
                     // Obtenir únicament les línies que no son la capçalera i tenen algun ID.
                     IEnumerable<string[]> liniesFiltrades = lines.Where(l => regexId.Match(l[0]).Success && l.Count(i => !string.IsNullOrEmpty(i)) > 1);
 
                     // Instanciar la llista de les línies a escriure.
-                    LiniesEscriure = new List<string[]>();
+                    List<string[]> liniesEscriure = new List<string[]>();
 
                     // Inicialitzar l'array de grups.
                     string[] arrGrups = new string[1 + nombreIdiomes];
@@ -224,7 +224,7 @@ namespace ODB_UI.Pages
                             arrLinia[0] = regexId.Match(linia[0]).Groups[1].Value;
 
                             // Afegir els idiomes.
-                            for (int i = 1; i < linia.Length; i++)
+                            for (int i = 1; i < linia.Length && i <= nombreIdiomes; i++)
                             {
                                 // Obtenir el text.
                                 string text = linia[i];
@@ -241,13 +241,17 @@ namespace ODB_UI.Pages
                                 arrLinia[i] = text;
 
                                 // Donar el valor del grup segons l'idioma seleccionat.
-                                arrLinia[i + nombreIdiomes] = arrGrups[i];
+                                arrLinia[i + nombreIdiomes] = arrGrups.ElementAtOrDefault(i);
                             }
 
                             // Guardar a la llista que es guardarà a la BDD.
-                            LiniesEscriure.Add(arrLinia);
+                            liniesEscriure.Add(arrLinia);
                         }
                     }
+
+                    // Es desa només quan tot el fitxer s'ha llegit, així un error conserva la càrrega anterior.
+                    Idiomes = idiomes;
+                    LiniesEscriure = liniesEscriure;
 
                     // Construir la capçalera a partir de la llista d'idiomes.
                     Capçalera = new string[1 + nombreIdiomes * 2];
@@ -285,7 +289,7 @@ namespace ODB_UI.Pages
                     lvInfos.ItemsSource = LiniesEscriure;
 
                     // Shown only after a successful parse; any exception above leaves the earlier
-                    // loaded data partly replaced.
+                    // loaded data as it was.
                     Overlays.MessageOverlay.Show(L10n.T("El fitxer s'ha carregat correctament."), L10n.T("Informació"),
                     MessageBoxButton.OK, MessageBoxImage.Information,
                     (r) =>

@@ -749,7 +749,7 @@ namespace ODB_UI.Pages.Assistent
 
                             try
                             {
-                                query = "DELETE FROM dbo.CFG_SubMaquines WHERE MaquinaPare=@maquinaPare";
+                                query = "DELETE FROM dbo.CFG_SubMaquines WHERE MaquinaPare=@maquinaPare OR MaquinaMXP=@maquinaPare";
                                 using (SqlConnection connection1 = new SqlConnection(connectionString))
                                 using (SqlCommand cmd1 = new SqlCommand(query, connection1))
                                 {
