@@ -649,7 +649,7 @@ namespace ODB_UI.Pages
 
                 bgworker.ProgressChanged += (s, e) =>
                 {
-                    switch ((int)e.ProgressPercentage)
+                    switch (e.ProgressPercentage)
                     {
                         case 0:
                             VariablesOPC_HB_PC.Clear();
@@ -911,7 +911,7 @@ namespace ODB_UI.Pages
 
                 bgworker.ProgressChanged += (s, e) =>
                 {
-                    switch ((int)e.ProgressPercentage)
+                    switch (e.ProgressPercentage)
                     {
                         case 0:
                             VariablesOPC.Clear();
@@ -1304,7 +1304,7 @@ namespace ODB_UI.Pages
 
                 bgworker.ProgressChanged += (s, e) =>
                 {
-                    switch ((int)e.ProgressPercentage)
+                    switch (e.ProgressPercentage)
                     {
                         case 0:
                             // The selection is cleared before the tables are emptied. Otherwise
@@ -1584,9 +1584,8 @@ namespace ODB_UI.Pages
             // Any text that is not an int, empty text included, is replaced with "1". Setting Text
             // raises this handler again, and that second call passes.
             DrabetecTools_UI.Controls.TouchBox txtBox = sender as DrabetecTools_UI.Controls.TouchBox;
-            int num = -1;
 
-            if (!int.TryParse(txtBox.Text, out num))
+            if (!int.TryParse(txtBox.Text, out _))
             {
                 MessageOverlay.Show(DrabetecTools.L10n.T("Introdueix un valor numèric"), (a => { }));
                 txtBox.Text = "1";

@@ -53,7 +53,7 @@ namespace ODB_UI.Pages.Assistent
                     L10n.T("Atenció"),
                     MessageBoxButton.YesNo,
                     MessageBoxImage.Question,
-                    new Action<MessageBoxResult>(r =>
+                    r =>
                     {
                         // Yes queues both the drop and the create. No keeps the existing database
                         // and leaves out the create step, but the machine steps still run against
@@ -64,7 +64,7 @@ namespace ODB_UI.Pages.Assistent
                         // answer. Building it before the user answers would list the wrong
                         // database steps.
                         InicialitzarAccions();
-                    }));
+                    });
             }
             else
             {
