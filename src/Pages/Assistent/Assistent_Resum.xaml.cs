@@ -88,7 +88,7 @@ namespace ODB_UI.Pages.Assistent
         }
 
         // Canvi d'usuari. Comprovar permisos
-        private void UsuarisOnNivellSeguretatCanviat(int i, int i1)
+        private void UsuarisOnNivellSeguretatCanviat(int anterior, int actual)
         {
             // A security level change while this page is open rechecks the configuration
             // permission. Without it the user is sent back to the start page.
@@ -778,9 +778,9 @@ namespace ODB_UI.Pages.Assistent
         {
             int idMaquina = 0;
 
-            string query4 = "SELECT id FROM dbo.CFG_Maquines WHERE Nom=@nom";
+            string queryIdMaquina = "SELECT id FROM dbo.CFG_Maquines WHERE Nom=@nom";
             using (SqlConnection connection = new SqlConnection(connectionString))
-            using (SqlCommand cmd = new SqlCommand(query4, connection))
+            using (SqlCommand cmd = new SqlCommand(queryIdMaquina, connection))
             {
                 cmd.Parameters.AddWithValue("@nom", maquina.ConnectorID);
 
@@ -800,19 +800,19 @@ namespace ODB_UI.Pages.Assistent
 
 
                 string key = pair.Key;     //NomPlc
-                string tipusMaquina = pair.Key;
-                string partialname1;
+                string nomSubmaquina = pair.Key;
+                string nomGeneric;
                 // The submachine key is expected to start with a four-character prefix, which is
                 // dropped. For example, "MXP_Entrada1" gives "Entrada1". Keys shorter than four
                 // characters throw here.
-                partialname1 = tipusMaquina.Substring(4, tipusMaquina.Length - 4); //tipus genèric de màquina
+                nomGeneric = nomSubmaquina.Substring(4, nomSubmaquina.Length - 4); //tipus genèric de màquina
 
-                tipusMaquina = maquina.ConnectorID + "_" + partialname1; //actualitzem el nom que volem afegir a la base de dades
+                nomSubmaquina = maquina.ConnectorID + "_" + nomGeneric; //actualitzem el nom que volem afegir a la base de dades
                 if (pair.Value == true)
                 {
                     // Afegir la submàquina a les llistes
                     tipusSubmaquines.Add(pair.Key);
-                    llistaNomSubmaquines.Add(tipusMaquina);
+                    llistaNomSubmaquines.Add(nomSubmaquina);
 
 
                     // All digits 1 to 4 are stripped to get the type lookup key, so "MXP_Entrada1"
@@ -837,53 +837,53 @@ namespace ODB_UI.Pages.Assistent
 
                     int idMaqVia = 0;
 
-                    string nomVia1 = "";
+                    string nomVia = "";
                     bool teVia = false;
 
                     // An input or output with number n belongs to track "Vian". That track's table
                     // and row are created the first time one of them is seen, then its id is
                     // looked up again.
-                    if (partialname1 == "Entrada1" || partialname1 == "Sortida1")
+                    if (nomGeneric == "Entrada1" || nomGeneric == "Sortida1")
                     {
-                        nomVia1 = "Via1";
-                        idMaqVia = (existeixVia(nomVia1, idMaquina));
+                        nomVia = "Via1";
+                        idMaqVia = (existeixVia(nomVia, idMaquina));
                         teVia = true;
                     }
-                    else if (partialname1 == "Entrada2" || partialname1 == "Sortida2")
+                    else if (nomGeneric == "Entrada2" || nomGeneric == "Sortida2")
                     {
-                        nomVia1 = "Via2";
-                        idMaqVia = (existeixVia(nomVia1, idMaquina));
+                        nomVia = "Via2";
+                        idMaqVia = (existeixVia(nomVia, idMaquina));
                         teVia = true;
                     }
-                    else if (partialname1 == "Entrada3" || partialname1 == "Sortida3")
+                    else if (nomGeneric == "Entrada3" || nomGeneric == "Sortida3")
                     {
-                        nomVia1 = "Via3";
-                        idMaqVia = (existeixVia(nomVia1, idMaquina));
+                        nomVia = "Via3";
+                        idMaqVia = (existeixVia(nomVia, idMaquina));
                         teVia = true;
                     }
-                    else if (partialname1 == "Entrada4" || partialname1 == "Sortida4")
+                    else if (nomGeneric == "Entrada4" || nomGeneric == "Sortida4")
                     {
-                        nomVia1 = "Via4";
-                        idMaqVia = (existeixVia(nomVia1, idMaquina));
+                        nomVia = "Via4";
+                        idMaqVia = (existeixVia(nomVia, idMaquina));
                         teVia = true;
                     }
 
                     if ((idMaqVia == 0) && (teVia))
                     {
                         // taules de la via
-                        afegirTaulesVia(nomVia1, maquina.ConnectorID);
+                        afegirTaulesVia(nomVia, maquina.ConnectorID);
 
                         //afegim la seva submàquina si existeix
-                        afegirSubmaquinesBDD(nomVia1, idMaquina, "Via", "", sufix);
+                        afegirSubmaquinesBDD(nomVia, idMaquina, "Via", "", sufix);
 
-                        idMaqVia = (existeixVia(nomVia1, idMaquina));
+                        idMaqVia = (existeixVia(nomVia, idMaquina));
                     }
 
-                    // Stackers and turners take no track of their own. nomVia1 is still empty
+                    // Stackers and turners take no track of their own. nomVia is still empty
                     // here, so this lookup searches for an empty name.
-                    if ((partialname1.Contains("Apilador")) || (partialname1.Contains("Girador")))
+                    if ((nomGeneric.Contains("Apilador")) || (nomGeneric.Contains("Girador")))
                     {
-                        idMaqVia = existeixVia(nomVia1, idMaquina);
+                        idMaqVia = existeixVia(nomVia, idMaquina);
                     }
 
                     string cameres = "";
@@ -900,13 +900,13 @@ namespace ODB_UI.Pages.Assistent
 
                     // Afegir la submàquina a la bbdd
 
-                    string query2 = "INSERT INTO dbo.CFG_SubMaquines(MaquinaPare,Nom,Tipus,Ca,Es,En,Cameres,MaquinaVia,MaquinaMXP)\r\n" +
-                                    "OUTPUT INSERTED.Id\r\n" +
-                                    "VALUES (@maquinaPare,@nom2,@tipus,@ca,@es,@en,@cameres,@MaquinaVia,@MaquinaMXP)";
+                    string query = "INSERT INTO dbo.CFG_SubMaquines(MaquinaPare,Nom,Tipus,Ca,Es,En,Cameres,MaquinaVia,MaquinaMXP)\r\n" +
+                                   "OUTPUT INSERTED.Id\r\n" +
+                                   "VALUES (@maquinaPare,@nom2,@tipus,@ca,@es,@en,@cameres,@MaquinaVia,@MaquinaMXP)";
                     using (SqlConnection connection = new SqlConnection(connectionString))
-                    using (SqlCommand cmd = new SqlCommand(query2, connection))
+                    using (SqlCommand cmd = new SqlCommand(query, connection))
                     {
-                        cmd.Parameters.AddWithValue("@nom2", partialname1); //nom sense nom de la màquina, descripció
+                        cmd.Parameters.AddWithValue("@nom2", nomGeneric); //nom sense nom de la màquina, descripció
                         cmd.Parameters.AddWithValue("@maquinaPare", IdMaquinaPare);
                         cmd.Parameters.AddWithValue("@tipus", Context.TipusMaquines[key].ID);
                         cmd.Parameters.AddWithValue("@cameres", cameres);
@@ -956,7 +956,7 @@ namespace ODB_UI.Pages.Assistent
         }
 
         // Afegir les submàquines a la bbdd
-        private void afegirSubmaquinesBDD(string nomsubmaquines, int maquinaPare, string tipus, string cam, string num)
+        private void afegirSubmaquinesBDD(string nomSubmaquina, int maquinaPare, string tipus, string cameres, string sufix)
         {
             string connectionString = Context.ConfigODB.ConfiguracioBDD.ConnectionString;
 
@@ -966,13 +966,13 @@ namespace ODB_UI.Pages.Assistent
             using (SqlConnection connection = new SqlConnection(connectionString))
             using (SqlCommand cmd = new SqlCommand(query, connection))
             {
-                cmd.Parameters.AddWithValue("@nom2", nomsubmaquines); //nom sense nom de la màquina, descripció
+                cmd.Parameters.AddWithValue("@nom2", nomSubmaquina); //nom sense nom de la màquina, descripció
                 cmd.Parameters.AddWithValue("@maquinaPare", maquinaPare);
                 cmd.Parameters.AddWithValue("@tipus", Context.TipusMaquines[tipus].ID);
-                cmd.Parameters.AddWithValue("@cameres", cam);
-                cmd.Parameters.AddWithValue("@ca", retorna_descripcio(Context.TipusMaquines[tipus].ID, "ca", num));
-                cmd.Parameters.AddWithValue("@es", retorna_descripcio(Context.TipusMaquines[tipus].ID, "es", num));
-                cmd.Parameters.AddWithValue("@en", retorna_descripcio(Context.TipusMaquines[tipus].ID, "en", num));
+                cmd.Parameters.AddWithValue("@cameres", cameres);
+                cmd.Parameters.AddWithValue("@ca", retorna_descripcio(Context.TipusMaquines[tipus].ID, "ca", sufix));
+                cmd.Parameters.AddWithValue("@es", retorna_descripcio(Context.TipusMaquines[tipus].ID, "es", sufix));
+                cmd.Parameters.AddWithValue("@en", retorna_descripcio(Context.TipusMaquines[tipus].ID, "en", sufix));
                 cmd.Parameters.AddWithValue("@MaquinaVia", 0);
                 cmd.Parameters.AddWithValue("@MaquinaMXP", maquinaPare);
                 connection.Open();
@@ -992,17 +992,17 @@ namespace ODB_UI.Pages.Assistent
                     // The table is named machine_track, with ] doubled to stay inside the
                     // brackets. A second run on an existing table fails and shows a message box.
                     string nomTaula = (nomMaquina + "_" + nomVia).Replace("]", "]]");
-                    using (SqlCommand cmd3 = new SqlCommand("CREATE TABLE [" + nomTaula + "](" +
-                                                            "Inici datetime, " +
-                                                            "Duracio time(7), " +
-                                                            "Final datetime, " +
-                                                            "EstatId tinyint, " +
-                                                            "InfoId smallint, " +
-                                                            "ProducteId smallint, " +
-                                                            "CaixesTotals int" +
-                                                            ");", connection))
+                    using (SqlCommand cmd = new SqlCommand("CREATE TABLE [" + nomTaula + "](" +
+                                                           "Inici datetime, " +
+                                                           "Duracio time(7), " +
+                                                           "Final datetime, " +
+                                                           "EstatId tinyint, " +
+                                                           "InfoId smallint, " +
+                                                           "ProducteId smallint, " +
+                                                           "CaixesTotals int" +
+                                                           ");", connection))
                     {
-                        cmd3.ExecuteNonQuery();
+                        cmd.ExecuteNonQuery();
                     }
                 }
                 catch (Exception ex)
@@ -1018,9 +1018,9 @@ namespace ODB_UI.Pages.Assistent
         {
             int idMaquina = 0;
 
-            string query4 = "SELECT id FROM dbo.CFG_Maquines WHERE Nom=@nom";
+            string queryIdMaquina = "SELECT id FROM dbo.CFG_Maquines WHERE Nom=@nom";
             using (SqlConnection connection = new SqlConnection(connectionString))
-            using (SqlCommand cmd = new SqlCommand(query4, connection))
+            using (SqlCommand cmd = new SqlCommand(queryIdMaquina, connection))
             {
                 cmd.Parameters.AddWithValue("@nom", maquina.ConnectorID);
 
@@ -1038,15 +1038,11 @@ namespace ODB_UI.Pages.Assistent
             foreach (KeyValuePair<string, bool> pair in maquina.RobotsFills)
             {
                 string key = pair.Key;
-                string trueKey = key;
 
-                string tipusMaquina = pair.Key;
-                string partialname1;
-
-                partialname1 = tipusMaquina; //tipus genèric de màquina
+                string nomGeneric = pair.Key; //tipus genèric de màquina
 
                 //guardem la key completa
-                trueKey = maquina.ConnectorID + "_" + partialname1;
+                string nomSubmaquina = maquina.ConnectorID + "_" + nomGeneric;
 
 
                 // Comprovem que l'element que estem recorrent estigui activat abans d'afegir la màquina
@@ -1055,7 +1051,7 @@ namespace ODB_UI.Pages.Assistent
 
                     // Afegir la submàquina a les llistes
                     tipusSubmaquines.Add(pair.Key);
-                    llistaNomSubmaquines.Add(trueKey);
+                    llistaNomSubmaquines.Add(nomSubmaquina);
 
 
                     string sufix = "";
@@ -1076,13 +1072,13 @@ namespace ODB_UI.Pages.Assistent
 
                     // Afegir la submàquina a la bbdd
 
-                    string query2 = "INSERT INTO dbo.CFG_SubMaquines(MaquinaPare,Nom,Tipus,Ca,Es,En,Cameres)\r\n" +
-                                    "OUTPUT INSERTED.Id\r\n" +
-                                    "VALUES (@maquinaPare,@nom2,@tipus,@ca,@es,@en,@cameres)";
+                    string query = "INSERT INTO dbo.CFG_SubMaquines(MaquinaPare,Nom,Tipus,Ca,Es,En,Cameres)\r\n" +
+                                   "OUTPUT INSERTED.Id\r\n" +
+                                   "VALUES (@maquinaPare,@nom2,@tipus,@ca,@es,@en,@cameres)";
                     using (SqlConnection connection = new SqlConnection(connectionString))
-                    using (SqlCommand cmd = new SqlCommand(query2, connection))
+                    using (SqlCommand cmd = new SqlCommand(query, connection))
                     {
-                        cmd.Parameters.AddWithValue("@nom2", partialname1); //nom sense nom de la màquina, descripció
+                        cmd.Parameters.AddWithValue("@nom2", nomGeneric); //nom sense nom de la màquina, descripció
                         cmd.Parameters.AddWithValue("@maquinaPare", idMaquina);
                         cmd.Parameters.AddWithValue("@tipus", Context.TipusMaquines[key].ID);
                         cmd.Parameters.AddWithValue("@cameres", cameres);
@@ -1240,17 +1236,17 @@ namespace ODB_UI.Pages.Assistent
         {
             try
             {
-                bool path = true;
+                bool aplicarPlantillaGenerica = true;
                 if (maquina.TipusMaquina == "MXP" || maquina.TipusMaquina == "Robot")
                 {
                     // A robot with no enabled children uses the "Robot_1" template for itself and
-                    // skips the generic template below (path false). A missing "Robot_1" entry
-                    // leaves submaquina null and throws.
+                    // skips the generic template below (aplicarPlantillaGenerica false). A missing
+                    // "Robot_1" entry leaves submaquina null and throws.
                     if (maquina.TipusMaquina == "Robot" && tipusSubmaquines.Count < 1)
                     {
                         Context.PlantillesMaquina.TryGetValue("Robot_1", out PlantillaMaquina submaquina);
                         submaquina.ObtenirConfiguracioODB(maquina.ConnectorID, maquina.ConnectorID, Context.ConfigODB);
-                        path = false;
+                        aplicarPlantillaGenerica = false;
                     }
 
                     for (int i = 0; i < tipusSubmaquines.Count; i++)
@@ -1275,7 +1271,7 @@ namespace ODB_UI.Pages.Assistent
                 {
                     // MXP machines only get configuration for their submachines, never the generic
                     // template. A missing template for the type is still reported as an error.
-                    if (path == true && maquina.TipusMaquina != "MXP")
+                    if (aplicarPlantillaGenerica == true && maquina.TipusMaquina != "MXP")
                     {
                         plantilla.ObtenirConfiguracioODB(maquina.ConnectorID, maquina.ConnectorID, Context.ConfigODB);
                     }
