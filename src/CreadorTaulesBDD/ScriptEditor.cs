@@ -50,43 +50,43 @@ namespace ODB_UI.CreadorTaulesBDD
         /// </summary>
         private static string[] Find_and_repace(string[] text, string old_word, string new_word)
         {
-            List<string> stringList = new List<string>();
-            foreach (string str in text)
+            List<string> linies = new List<string>();
+            foreach (string linia in text)
             {
-                stringList.Add(str.Replace(old_word, new_word));
+                linies.Add(linia.Replace(old_word, new_word));
             }
-            return stringList.ToArray();
+            return linies.ToArray();
         }
 
         private static string[] Parse_to_single_query(string[] query_script)
         {
-            List<string> stringList = new List<string>();
-            StringBuilder stringBuilder = new StringBuilder();
-            foreach (string str in query_script)
+            List<string> consultes = new List<string>();
+            StringBuilder consulta = new StringBuilder();
+            foreach (string linia in query_script)
             {
-                if (str.Equals("GO") || str.Contains("/***") || str.Trim().Equals(""))
+                if (linia.Equals("GO") || linia.Contains("/***") || linia.Trim().Equals(""))
                 {
-                    if (!str.Trim().Equals("") || stringBuilder.Length > 0)
+                    if (!linia.Trim().Equals("") || consulta.Length > 0)
                     {
-                        stringList.Add(stringBuilder.ToString());
+                        consultes.Add(consulta.ToString());
                     }
 
-                    stringBuilder = new StringBuilder();
+                    consulta = new StringBuilder();
                 }
 
                 else
                 {
-                    stringBuilder.AppendLine(str);
+                    consulta.AppendLine(linia);
                 }
             }
             // Last batch without a closing GO is kept unless blank.
-            if (stringBuilder.ToString().Trim().Equals(""))
+            if (consulta.ToString().Trim().Equals(""))
             {
-                return stringList.ToArray();
+                return consultes.ToArray();
             }
 
-            stringList.Add(stringBuilder.ToString());
-            return stringList.ToArray();
+            consultes.Add(consulta.ToString());
+            return consultes.ToArray();
         }
     }
 }

@@ -7,14 +7,14 @@ namespace ODB_UI.Eines
     static class ScriptsPreprocUtility
     {
         public static string[] Find_and_repace(string[] text, string old_word, string new_word) {
-            List<string> and_repaced = new List<string>();
+            List<string> replaced_lines = new List<string>();
 
-            foreach (string script in text)
+            foreach (string line in text)
             {
-                and_repaced.Add(script.Replace(old_word, new_word));
+                replaced_lines.Add(line.Replace(old_word, new_word));
             }
 
-            return and_repaced.ToArray();
+            return replaced_lines.ToArray();
         }
         /// <summary>
         /// Splits a script on GO, comment-header or blank lines; lines in one batch are
@@ -23,14 +23,14 @@ namespace ODB_UI.Eines
         public static string[] Parse_to_single_query(string [] query_script) {
             List<string> single_line_querys = new List<string>();
             StringBuilder sb = new StringBuilder();
-            foreach(string script in query_script)
+            foreach(string line in query_script)
             {
                 // GO matches only with no surrounding spaces and exact case.
-                if (script.Equals("GO") || script.Contains("/***") || script.Trim().Equals(""))
+                if (line.Equals("GO") || line.Contains("/***") || line.Trim().Equals(""))
                 {
                     // A separator line that is not blank pushes the current batch even when it is
                     // empty, so two GO lines in a row add an empty query.
-                    if (!script.Trim().Equals("") || sb.Length > 0)
+                    if (!line.Trim().Equals("") || sb.Length > 0)
                     {
                         single_line_querys.Add(sb.ToString());
                     }
@@ -40,7 +40,7 @@ namespace ODB_UI.Eines
                 }
                 else
                 {
-                    sb.AppendLine(script);
+                    sb.AppendLine(line);
                 }
             }
             // if last line not have GO in the end, perform it.

@@ -25,16 +25,16 @@ namespace ODB_UI.Validation
 
             string valor = ((value as string) ?? string.Empty);
 
-            string pattern1 = @"^\d{1,3}$";
-            // Only the start is anchored, so "21;21;x5" also passes; the pattern3 and pattern5
-            // checks reject a trailing ";" or letter.
-            string pattern2 = @"^\d{1,3}\;\d{1,3}"; // 21;21;
-            string pattern3 = @";$";
-            string pattern4 = @"^$";
-            string pattern5 = @"[A-Za-z]$";
+            string patroUnaCamera = @"^\d{1,3}$";
+            // Only the start is anchored, so "21;21;x5" also passes; the patroPuntIComaFinal and
+            // patroLletraFinal checks reject a trailing ";" or letter.
+            string patroLlista = @"^\d{1,3}\;\d{1,3}"; // 21;21;
+            string patroPuntIComaFinal = @";$";
+            string patroBuit = @"^$";
+            string patroLletraFinal = @"[A-Za-z]$";
 
 
-            if ((!Regex.IsMatch(valor, pattern1) && !Regex.IsMatch(valor, pattern2) && !Regex.IsMatch(valor, pattern4)) || (Regex.IsMatch(valor, pattern3) || Regex.IsMatch(valor, pattern5)))
+            if ((!Regex.IsMatch(valor, patroUnaCamera) && !Regex.IsMatch(valor, patroLlista) && !Regex.IsMatch(valor, patroBuit)) || (Regex.IsMatch(valor, patroPuntIComaFinal) || Regex.IsMatch(valor, patroLletraFinal)))
             {
                 result = new ValidationResult(false, L10n.T("Format de cameres incorrecte. Assegurat de que hi hagi el punt i coma"));
             }
