@@ -66,7 +66,7 @@ namespace ODB_UI
             CarregarConfigODB();
             // Runs after the ODB configuration, so if ODB.xml is missing or malformed the
             // exception stops everything after it.
-            CarrerConfgLogViewer();
+            CarregarConfigLogViewer();
 
             // Carregar dades del catàleg de maquines.
             TipusMaquines = JsonConvert.DeserializeObject<Dictionary<string, ODB.TipusMaquina>>(File.ReadAllText(Path.Combine(RUTA_DADES, NOM_TIPUS_MAQUINES))) ;
@@ -114,7 +114,7 @@ namespace ODB_UI
         /// <summary>
         /// Reads LogViewer.xcfg; a missing file throws FileNotFoundException to the caller.
         /// </summary>
-        internal static void CarrerConfgLogViewer()
+        internal static void CarregarConfigLogViewer()
         {
             // Instanciar configuració.
             ConfigLogViewer = new ConfigLogViewer();

@@ -36,28 +36,28 @@ class Navigator : Navigation<Pagines>
         switch (pagina)
         {
             case Pagines.Inici:
-                Fn<ODB_UI.Pages.Inici>(PermisODB.Inici, b => canChange?.Invoke(b, enqueue));
+                NavegarAmbPermis<ODB_UI.Pages.Inici>(PermisODB.Inici, b => canChange?.Invoke(b, enqueue));
                 break;
             case Pagines.Log:
-                Fn<VisualitzacioLog>(PermisODB.Log, b => canChange?.Invoke(b, enqueue));
+                NavegarAmbPermis<VisualitzacioLog>(PermisODB.Log, b => canChange?.Invoke(b, enqueue));
                 break;
             case Pagines.Configuracio:
-                Fn<ODB_UI.Pages.Configuracio>(PermisODB.Configuracio, b => canChange?.Invoke(b, enqueue));
+                NavegarAmbPermis<ODB_UI.Pages.Configuracio>(PermisODB.Configuracio, b => canChange?.Invoke(b, enqueue));
                 break;
             case Pagines.EstatServei:
-                Fn<ODB_UI.Pages.EstatServei>(PermisODB.EstatServei, b => canChange?.Invoke(b, enqueue));
+                NavegarAmbPermis<ODB_UI.Pages.EstatServei>(PermisODB.EstatServei, b => canChange?.Invoke(b, enqueue));
                 break;
             case Pagines.CarregarConfigPlc:
-                Fn<Pages.LlegirConfigPlc>(PermisODB.Configuracio, b => canChange?.Invoke(b, enqueue));
+                NavegarAmbPermis<Pages.LlegirConfigPlc>(PermisODB.Configuracio, b => canChange?.Invoke(b, enqueue));
                 break;
             case Pagines.Assistent_BDD:
-                Fn<Pages.Assistent.Assistent_BDD>(PermisODB.Configuracio, b => canChange?.Invoke(b, enqueue));
+                NavegarAmbPermis<Pages.Assistent.Assistent_BDD>(PermisODB.Configuracio, b => canChange?.Invoke(b, enqueue));
                 break;
             case Pagines.Assistent_Maquines:
-                Fn<Pages.Assistent.Assistent_Maquines>(PermisODB.Configuracio, b => canChange?.Invoke(b, enqueue));
+                NavegarAmbPermis<Pages.Assistent.Assistent_Maquines>(PermisODB.Configuracio, b => canChange?.Invoke(b, enqueue));
                 break;
             case Pagines.Assistent_Resum:
-                Fn<Pages.Assistent.Assistent_Resum>(PermisODB.Configuracio, b => canChange?.Invoke(b, enqueue));
+                NavegarAmbPermis<Pages.Assistent.Assistent_Resum>(PermisODB.Configuracio, b => canChange?.Invoke(b, enqueue));
                 break;
         }
     }
@@ -66,7 +66,7 @@ class Navigator : Navigation<Pagines>
     /// Asks for the permission first, which may show a login, and opens the page only if it is
     /// granted.
     /// </summary>
-    private void Fn<T>(PermisODB permis, Action<bool> canContinue) where T : DrabetecTools_UI.Pages.ContentPage
+    private void NavegarAmbPermis<T>(PermisODB permis, Action<bool> canContinue) where T : DrabetecTools_UI.Pages.ContentPage
     {
         Usuaris.NecessitaPermis(permis, b =>
         {

@@ -13,7 +13,7 @@ namespace ODB_UI.Estructures
     public class PlantillaMaquina
     {
         private const string PLACEHOLDER_ID_CONNECTOR = "{ID_CONNECTOR}";
-        private const string PLACEHOLDER_ID_MAQUINA = "{NOM_MAQUINA}";
+        private const string PLACEHOLDER_NOM_MAQUINA = "{NOM_MAQUINA}";
 
         private string tipus;
         private string contingut;
@@ -28,7 +28,7 @@ namespace ODB_UI.Estructures
         {
             // Values are escaped, so characters like '<' or '&' in them stay text in the XML.
             string xml = contingut.Replace(PLACEHOLDER_ID_CONNECTOR, SecurityElement.Escape(idConnector))
-                .Replace(PLACEHOLDER_ID_MAQUINA, SecurityElement.Escape(nomMaquina));
+                .Replace(PLACEHOLDER_NOM_MAQUINA, SecurityElement.Escape(nomMaquina));
 
             XmlSerializer serializer = new XmlSerializer(typeof(ConfiguracioODB));
             using (TextReader r = new StringReader(xml))

@@ -93,7 +93,7 @@ namespace ODB_UI.Pages
         /// permission is sent to the start page. ConfiguracioAvançada is announced again in every
         /// case, because the advanced tabs bind their Visibility to it.
         /// </summary>
-        private void UsuarisOnNivellSeguretatCanviat(int i, int i1)
+        private void UsuarisOnNivellSeguretatCanviat(int anterior, int actual)
         {
             Usuaris.VerificarPermis(PermisODB.Configuracio, r =>
             {
@@ -279,7 +279,7 @@ namespace ODB_UI.Pages
         /// this handler needs a Tag that int.Parse can read and that matches its position; a
         /// missing Tag throws.
         /// </summary>
-        private void UnfocusedTabControl_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void UnfocusedTabControl_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             var tabItem = sender as System.Windows.Controls.TabItem;
             if (tabItem == null)
@@ -1209,7 +1209,7 @@ namespace ODB_UI.Pages
             }
         }
 
-        private void TaulaOptActual_Changed(object sender, SelectionChangedEventArgs e)
+        private void TaulaOptOriginal_Changed(object sender, SelectionChangedEventArgs e)
         {
             ColumnesOriginalView?.Refresh();
         }
@@ -1451,11 +1451,11 @@ namespace ODB_UI.Pages
         {
             if (!VariableOptimitzarActual.Activada)
             {
-                ColumnaBDD variableBDDConfig = ColumnesDefinitivaView.Cast<ColumnaBDD>().FirstOrDefault(c => c.Nom == VariableOptimitzarActual.Columna.Nom);
-                if (variableBDDConfig != null)
+                ColumnaBDD columnaDefinitiva = ColumnesDefinitivaView.Cast<ColumnaBDD>().FirstOrDefault(c => c.Nom == VariableOptimitzarActual.Columna.Nom);
+                if (columnaDefinitiva != null)
                 {
                     VariableOptimitzarActual.Activada = true;
-                    VariableOptimitzarActual.Variable.NomDefinitiva = variableBDDConfig.Nom;
+                    VariableOptimitzarActual.Variable.NomDefinitiva = columnaDefinitiva.Nom;
                     OnPropertyChanged("VariableOptimitzarActual");
                 }
                 e.Handled = true;
@@ -1476,12 +1476,12 @@ namespace ODB_UI.Pages
         {
             if (!VariableOptimitzarActual.Activada)
             {
-                ColumnaBDD variableBDDConfig = ColumnesDefinitivaView.Cast<ColumnaBDD>().FirstOrDefault(c => c.Nom == VariableOptimitzarActual.Columna.Nom);
-                if (variableBDDConfig != null)
+                ColumnaBDD columnaDefinitiva = ColumnesDefinitivaView.Cast<ColumnaBDD>().FirstOrDefault(c => c.Nom == VariableOptimitzarActual.Columna.Nom);
+                if (columnaDefinitiva != null)
                 {
                     VariableOptimitzarActual.Activada = true;
                     VariableOptimitzarActual.Trigger = true;
-                    VariableOptimitzarActual.Variable.NomDefinitiva = variableBDDConfig.Nom;
+                    VariableOptimitzarActual.Variable.NomDefinitiva = columnaDefinitiva.Nom;
                     OnPropertyChanged("VariableOptimitzarActual");
                 }
                 e.Handled = true;

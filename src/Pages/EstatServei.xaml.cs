@@ -69,7 +69,7 @@ namespace ODB_UI.Pages
             Context.ServeiODB.RefrescarEstat();
         }
 
-        private void UsuarisOnNivellSeguretatCanviat(int i, int i1)
+        private void UsuarisOnNivellSeguretatCanviat(int anterior, int actual)
         {
             // Leaves the page when the new security level no longer grants configuration rights.
             Tools.Usuaris.VerificarPermis(PermisODB.Configuracio, r =>

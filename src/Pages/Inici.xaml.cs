@@ -33,7 +33,7 @@ namespace ODB_UI.Pages
             base.Dispose(disposing);
         }
 
-        private void UsuarisOnNivellSeguretatCanviat(int i, int i1)
+        private void UsuarisOnNivellSeguretatCanviat(int anterior, int actual)
         {
             Tools.Usuaris.VerificarPermis(PermisODB.Configuracio, r =>
             {

@@ -29,7 +29,7 @@ namespace ODB_UI.Pages.Assistent
         /// Ignores the level values and goes back to the start page as soon as the configuration
         /// permission is lost.
         /// </summary>
-        private void UsuarisOnNivellSeguretatCanviat(int i, int i1)
+        private void UsuarisOnNivellSeguretatCanviat(int anterior, int actual)
         {
             Usuaris.VerificarPermis(PermisODB.Configuracio, r =>
             {

@@ -47,7 +47,7 @@ namespace ODB_UI.Pages.Assistent
         /// Both level arguments are ignored; only whether the current user still holds the
         /// configuration permission matters.
         /// </summary>
-        private void UsuarisOnNivellSeguretatCanviat(int i, int i1)
+        private void UsuarisOnNivellSeguretatCanviat(int anterior, int actual)
         {
             Usuaris.VerificarPermis(PermisODB.Configuracio, r =>
             {
